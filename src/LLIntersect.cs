@@ -352,9 +352,7 @@ namespace ZenviNo
 
                             break;
                         case Angeletype.langle:
-                            // Unlike the other cases, this rounds to whole degrees before
-                            // AngleChange is added.
-                            commonResult.Q_Angle = Math.Round((double)_angl * 180 / Math.PI) + AngleChange;
+                            commonResult.Q_Angle = Math.Round((double)_angl * 180 / Math.PI + AngleChange, 5);
                             break;
                     }
 
@@ -429,25 +427,12 @@ namespace ZenviNo
                 double a22 = (x4 - x3) * (x4 - x3) + (y4 - y3) * (y4 - y3);
                 double b2 = -((x1 - x3) * (x4 - x3) + (y1 - y3) * (y4 - y3));
                 // Zero means the two directions are parallel, or one segment has zero length.
-                // Example: (0,0)-(10,0) and (0,5)-(10,5) give a11=100, a22=100, a12=a21=-100, so
-                // the denominator is 0.
                 double denominator = a11 * a22 - a12 * a21;
 
-                // Only exact zero is caught. For nearly parallel lines the denominator stays tiny
-                // but nonzero, and t and u become very large, so the endpoint branch below handles
-                // them.
-                if (denominator == 0)
-                {
-                    // For parallel segments this measures only from line 1's start to either end
-                    // of line 2. With the example above it returns 5, the gap between the lines.
-                    double toStart2 = (start1 - start2).GetDistance;
-                    double toEnd2 = (start1 - end2).GetDistance;
-                    distance = toStart2 < toEnd2 ? toStart2 : toEnd2;
-                    return distance;
-                }
-
                 // Cramer's rule. t and u are fractions along each segment, and values outside
-                // [0,1] fall beyond an endpoint.
+                // [0,1] fall beyond an endpoint. Parallel segments divide by zero: t and u become
+                // infinite or NaN, and the endpoint branch below measures them. So do nearly
+                // parallel ones, whose t and u become very large.
                 double t = (a12 * b2 - a22 * b1) / denominator;
                 double u = (a11 * b2 - a21 * b1) / -denominator;
                 // When both feet lie inside their segments, the feet give the shortest distance.
