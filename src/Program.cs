@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using HalconDotNet;
@@ -24,7 +25,7 @@ namespace ZenviNo
             new UI_LLintersect();
             var job = new Cthread { jobName = "流程1" };
             job.tools.Add(new LineSource(args));
-            Solution.Jobs = new System.Collections.Generic.List<Cthread> { job };
+            Solution.Jobs = new List<Cthread> { job };
             job.Run();
             UI_Tool.M_instance.RefreshTree();
             return form;
