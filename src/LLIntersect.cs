@@ -66,11 +66,11 @@ namespace ZenviNo
         {
             try
             {
-                if ((object)unitCell == null)
+                if (unitCell == null)
                 {
                     unitCell = this.GetJoeName();
                 }
-                if ((object)Linkstring1 != null)
+                if (Linkstring1 != null)
                 {
                     string GetToolName = string.Empty;
                     if (string.IsNullOrEmpty(Linkstring1)) return false;
@@ -91,7 +91,7 @@ namespace ZenviNo
                     Image = (HObject) sender1;
                 }
 
-                if ((object)Linkstring2 != null)
+                if (Linkstring2 != null)
                 {
                     string GetToolName = string.Empty;
                     if (string.IsNullOrEmpty(Linkstring2)) return false;
@@ -118,7 +118,7 @@ namespace ZenviNo
                         new HTuple(inputLine1.终点.X), new HTuple(inputLine1.终点.Y), out _angle1);
                 }
 
-                if ((object)Linkstring3 != null)
+                if (Linkstring3 != null)
                 {
                     string GetToolName = string.Empty;
                     if (string.IsNullOrEmpty(Linkstring3)) return false;
@@ -141,7 +141,7 @@ namespace ZenviNo
                         new HTuple(inputLine2.终点.X), new HTuple(inputLine2.终点.Y), out _angle2);
                 }
 
-                if ((object)Image != null)
+                if (Image != null)
                     if (UI_LLintersect.Instance.Visible)
                     {
                         // The image is drawn only when the shown job is the one this tool belongs
@@ -153,13 +153,13 @@ namespace ZenviNo
                         }
                     }
 
-                if ((object)Line1 != null)
+                if (Line1 != null)
                     if (UI_LLintersect.Instance.Visible)
                     {
                         UI_LLintersect.Instance.hWindow_Final1.DispObj(Line1, "red");
                     }
 
-                if ((object)Line2 != null)
+                if (Line2 != null)
                     if (UI_LLintersect.Instance.Visible)
                     {
                         UI_LLintersect.Instance.hWindow_Final1.DispObj(Line2, "red");
@@ -187,7 +187,7 @@ namespace ZenviNo
         {
             try
             {
-                if ((object)UI_LLintersect.Instance == null)
+                if (UI_LLintersect.Instance == null)
                 {
                     switch (Machine.language)
                     {
@@ -206,7 +206,7 @@ namespace ZenviNo
 
                 // All three links must be set. Without them nothing runs and no outputs are
                 // cleared.
-                if (!((object)Linkstring1 != null && (object)Linkstring2 != null) || (object)Linkstring3 == null)
+                if (Linkstring1 == null || Linkstring2 == null || Linkstring3 == null)
                     return false;
                 // Old outputs are removed before the run, so a failure later does not leave
                 // previous values visible to later steps.
@@ -215,7 +215,7 @@ namespace ZenviNo
                 if (ModuleParam.IsUse)
                 {
                     bool isTure = Getimage();
-                    if ((object)commonResult == null) commonResult = new CommonResult();
+                    if (commonResult == null) commonResult = new CommonResult();
                     if (ResultsList == null) ResultsList = new List<CommonResult>();
                     // The same list instance is reused and registered under the module name, so
                     // clearing it also empties the published results.
@@ -245,7 +245,7 @@ namespace ZenviNo
                         return false;
                     }
 
-                    if ((object)Image == null)
+                    if (Image == null)
                     {
                         switch (Machine.language)
                         {
