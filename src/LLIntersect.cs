@@ -214,7 +214,7 @@ namespace ZenviNo
 
                 if (ModuleParam.IsUse)
                 {
-                    bool isTure = Getimage();
+                    bool gotData = Getimage();
                     if (commonResult == null) commonResult = new CommonResult();
                     if (ResultsList == null) ResultsList = new List<CommonResult>();
                     // The same list instance is reused and registered under the module name, so
@@ -227,7 +227,7 @@ namespace ZenviNo
                         unitCell.ResultsDic.Add(ModuleParam.ModuleName, ResultsList);
                     }
 
-                    if (!isTure)
+                    if (!gotData)
                     {
                         switch (Machine.language)
                         {
