@@ -270,25 +270,25 @@ namespace ZenviNo
                     HTuple _angl;
                     HOperatorSet.AngleLl(inputLine1.起点.X, inputLine1.起点.Y, inputLine1.终点.X, inputLine1.终点.Y,
                         inputLine2.起点.X, inputLine2.起点.Y, inputLine2.终点.X, inputLine2.终点.Y, out _angl);
-                    HXLDCont leftRight_Cont = new HXLDCont();
-                    List<HXLD> leftRight_ContList = new List<HXLD>();
+                    HXLDCont cross = new HXLDCont();
+                    List<HXLD> crossList = new List<HXLD>();
                     // Cross marker of size 50 at the intersection. IntersectionLines treats the
                     // inputs as infinite lines, so the point may lie outside both segments.
-                    leftRight_Cont.GenCrossContourXld(_row, _col, 50, 0);
+                    cross.GenCrossContourXld(_row, _col, 50, 0);
 
-                    HXLD Contsn = new HXLD(leftRight_Cont);
-                    leftRight_ContList.Add(Contsn);
+                    HXLD crossXld = new HXLD(cross);
+                    crossList.Add(crossXld);
                     if (Runtool && showcross)
-                        UI_LLintersect.Instance.hWindow_Final1.DispObj(leftRight_Cont, "red");
+                        UI_LLintersect.Instance.hWindow_Final1.DispObj(cross, "red");
                     else if (showcross && Solution.starfrom)
                     {
                         if (!Operatoolrun)
                         {
-                            GetImageWindowControl().hwc_imageWindow.DispObj(leftRight_Cont, "red");
+                            GetImageWindowControl().hwc_imageWindow.DispObj(cross, "red");
                         }
                     }
 
-                    AddOutPutParam("线线交点", DataType.QContour.ToString(), leftRight_ContList);
+                    AddOutPutParam("线线交点", DataType.QContour.ToString(), crossList);
                     UI_LLintersect.Instance.ResulenumX.Value = Math.Round((double)_row, 5).ToString();
                     UI_LLintersect.Instance.ResulenumY.Value = Math.Round((double)_col, 5).ToString();
                     // AngleLl returns radians. Only the displayed value is converted, and
