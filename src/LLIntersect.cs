@@ -328,11 +328,11 @@ namespace ZenviNo
                         // This is the segment-to-segment distance from HALCON, separate from
                         // ResultDistance. It is converted to mm by scale/1000. The published
                         // string is a display spec (x;y;color;size;text).
-                        HTuple disAndP1 = Line1.DistanceCcMin(Line2, "fast_point_to_segment");
-                        UI_LLintersect.Instance.cNumDis.Value = Math.Round((double)disAndP1 * scale / 1000, 5).ToString();
-                        commonResult.Distance = Math.Round((double)disAndP1, 5);
+                        HTuple minDistance = Line1.DistanceCcMin(Line2, "fast_point_to_segment");
+                        UI_LLintersect.Instance.cNumDis.Value = Math.Round((double)minDistance * scale / 1000, 5).ToString();
+                        commonResult.Distance = Math.Round((double)minDistance, 5);
                         string result1 = 100 + ";" + 0 + ";" + "green" + ";" + (20) + ";" + string.Empty + "胶宽为："
-                                         + Math.Round((double)disAndP1 * scale / 1000, 5) + "mm";
+                                         + Math.Round((double)minDistance * scale / 1000, 5) + "mm";
                         this.AddOutPutParam("显示胶宽", DataType.QString.ToString(), result1);
                     }
 
