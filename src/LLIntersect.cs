@@ -331,7 +331,7 @@ namespace ZenviNo
                         HTuple minDistance = Line1.DistanceCcMin(Line2, "fast_point_to_segment");
                         UI_LLintersect.Instance.cNumDis.Value = Math.Round((double)minDistance * scale / 1000, 5).ToString();
                         commonResult.Distance = Math.Round((double)minDistance, 5);
-                        string result1 = 100 + ";" + 0 + ";" + "green" + ";" + (20) + ";" + string.Empty + "胶宽为："
+                        string result1 = 100 + ";" + 0 + ";" + "green" + ";" + 20 + ";" + "胶宽为："
                                          + Math.Round((double)minDistance * scale / 1000, 5) + "mm";
                         this.AddOutPutParam("显示胶宽", DataType.QString.ToString(), result1);
                     }
